@@ -1,0 +1,12 @@
+using PostProcessing.Common;
+
+namespace PostProcessing.PPS
+{
+    public class PostProcessingCorrection : PostProcessingFilter
+    {
+    }
+
+    public class CameraFilterPack_3D_Common : PostProcessingFilter
+    {
+    }
+}
