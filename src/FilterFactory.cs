@@ -118,6 +118,10 @@ namespace PostProcessingModule
                         // Destroys the half-built object so a failed load leaves nothing in the
                         // scene.
                         UnityEngine.Object.Destroy(filter.gameObject);
+                        if (loadFinished != null)
+                        {
+                            loadFinished(false, null);
+                        }
                     }
                 }, defaultCamera);
             }, (pA) => {

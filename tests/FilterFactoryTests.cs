@@ -18,11 +18,12 @@ public class FilterFactoryTests : IDisposable
     private PostProcessingFilter[] Filters(Camera camera) => camera.gameObject.GetComponents<PostProcessingFilter>();
 
     // Loads as the host does; settings, when given, are first put on the sample server under resId.
-    private static (bool, GameObject) Load(string resId, string settings = null, Camera camera = null)
+    // Null when loadFinished was never called.
+    private static (bool, GameObject)? Load(string resId, string settings = null, Camera camera = null)
     {
         if (settings != null)
             File.WriteAllText(Path.Combine(AppContext.BaseDirectory, "server", resId), settings);
-        (bool, GameObject) result = default;
+        (bool, GameObject)? result = null;
         FilterFactory.Instance.Load(resId, (ok, go) => result = (ok, go), null, camera);
         return result;
     }
@@ -58,7 +59,7 @@ public class FilterFactoryTests : IDisposable
     [Fact]
     public void SwitchingTheProductSwitchesItsFilters()
     {
-        var (_, go) = Load("sample_product");
+        var (_, go) = Load("sample_product").Value;
         go.SetActive(false);
         Assert.All(Filters(_camera), f => Assert.False(f.enabled));
         go.SetActive(true);
@@ -70,7 +71,7 @@ public class FilterFactoryTests : IDisposable
     public void DestroyingTheProductTakesItsFiltersOffTheGivenCamera()
     {
         var other = new GameObject("Other").AddComponent<Camera>();
-        var (_, go) = Load("sample_product", camera: other);
+        var (_, go) = Load("sample_product", camera: other).Value;
         Assert.Empty(Filters(_camera));
         Assert.Equal(2, Filters(other).Length);
         UnityEngine.Object.Destroy(go);
@@ -80,7 +81,7 @@ public class FilterFactoryTests : IDisposable
     [Fact]
     public void GetBuildParamIsTheResourceIdOfALiveProduct()
     {
-        var (_, go) = Load("sample_product");
+        var (_, go) = Load("sample_product").Value;
         Assert.Equal("sample_product", FilterFactory.Instance.GetBuildParam(go));
         Assert.Null(FilterFactory.Instance.GetDependResourceIDs(go));
         Assert.Null(FilterFactory.Instance.GetBuildParam(new GameObject("Plain")));
@@ -93,5 +94,14 @@ public class FilterFactoryTests : IDisposable
     {
         Assert.Equal((false, null), Load("no_such_id"));
         Assert.Equal((false, null), Load("broken_settings", "not xml"));
+    }
+
+    [Fact]
+    public void AFailedFilterLoadIsReportedAndLeavesNoFilters()
+    {
+        Assert.Equal((false, null), Load("missing_shader", "<PostProcessingConfig><PostProcessingFilterDatas><PostProcessingFilterData><ShaderId>missing</ShaderId></PostProcessingFilterData></PostProcessingFilterDatas></PostProcessingConfig>"));
+        Assert.Empty(Filters(_camera));
+        _camera.gameObject.tag = "Untagged";
+        Assert.Equal((false, null), Load("sample_product"));
     }
 }
