@@ -83,9 +83,7 @@ namespace PostProcessingModule
                     return;
                 }
                 PostProcessingConfig config = XmlUtils.LoadFromXml<PostProcessingConfig>(File.ReadAllText(res.LocalPath));
-                // The cast forces a plain reference check, so no overloaded == on the config type
-                // is used.
-                if ((object)config == null)
+                if (config == null)
                 {
                     Debug.Log("PostProcessingConfig is null!");
                     if (loadFinished != null)
@@ -109,7 +107,7 @@ namespace PostProcessingModule
                     {
                         if (loadFinished != null)
                         {
-                            loadFinished((bool)r, filter.gameObject);
+                            loadFinished(r.IsSuccess, filter.gameObject);
                         }
                     }
                     else
@@ -129,7 +127,7 @@ namespace PostProcessingModule
                 {
                     // The progress argument is a function, called on each report to read the
                     // current value.
-                    loadProgress((float)pA.Invoke());
+                    loadProgress(pA.Invoke());
                 }
             }, false, "CONFIG_FILE");
 

@@ -30,14 +30,14 @@ namespace PostProcessingModule
                 if (string.IsNullOrEmpty(res.Error))
                 {
 					Debug.Log(res.ResourceId + "     当前资源的平台为：" + res.Platform);
-                    completeCb?.Invoke((string) res.LocalPath);
+                    completeCb?.Invoke(res.LocalPath);
                 }
                 else
                 {
                     Debug.LogError(res.Error);
-                    completeCb?.Invoke((string) null);
+                    completeCb?.Invoke(null);
                 }
-            }, f => { progressCb?.Invoke((float) f.Invoke()); }, false, "PLATFORM_FILE");
+            }, f => { progressCb?.Invoke(f.Invoke()); }, false, "PLATFORM_FILE");
         }
 
         public void LoadShader(string resId, Action<Shader> completeCb, Action<float> progressCb = null)
@@ -49,7 +49,7 @@ namespace PostProcessingModule
                 if(string.IsNullOrEmpty(localPath))
                 {
                     Debug.Log("DownShader:" + resId + "   is error!");
-                    completeCb?.Invoke((Shader)null);
+                    completeCb?.Invoke(null);
                     return;
                 }
 
@@ -65,7 +65,7 @@ namespace PostProcessingModule
                 if (string.IsNullOrEmpty(localPath))
                 {
                     Debug.Log("DownShader:" + resId + "   is error!");
-                    completeCb?.Invoke((ComputeShader)null);
+                    completeCb?.Invoke(null);
                     return;
                 }
 
@@ -78,13 +78,13 @@ namespace PostProcessingModule
         /// Follows the same pattern as the shader loaders, but a failed download passes a null
         /// texture without logging.
         /// </summary>
-        public void LoadTexture(string resId, System.Action<Texture2D> completeCb, Action<float> progressCb = null)
+        public void LoadTexture(string resId, Action<Texture2D> completeCb, Action<float> progressCb = null)
         {
             LoadAsset(resId, localPath =>
             {
                 if (string.IsNullOrEmpty(localPath))
                 {
-                    completeCb?.Invoke((Texture2D) null);
+                    completeCb?.Invoke(null);
                     return;
                 }
 

@@ -39,11 +39,6 @@ namespace PostProcessing.Common
     {
         public bool IsSuccess;
         public string ErrorMsg;
-
-        public static explicit operator bool(AsyncResult result)
-        {
-            return result.IsSuccess;
-        }
     }
 
     /// <summary>
