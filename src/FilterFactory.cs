@@ -43,12 +43,12 @@ namespace PostProcessingModule
 
         public string GetBuildParam(GameObject obj)
         {
-            FilterViewCtl componet = obj.GetComponent<FilterViewCtl>();
+            FilterViewCtl component = obj.GetComponent<FilterViewCtl>();
             // Unity's bool conversion is false both when the component is absent and when it has
             // been destroyed.
-            if (componet)
+            if (component)
             {
-                return componet.resId;
+                return component.resId;
             }
             else
             {
@@ -122,12 +122,12 @@ namespace PostProcessingModule
                         }
                     }
                 }, defaultCamera);
-            }, (pA) => {
+            }, (getProgress) => {
                 if (loadProgress != null)
                 {
                     // The progress argument is a function, called on each report to read the
                     // current value.
-                    loadProgress(pA.Invoke());
+                    loadProgress(getProgress.Invoke());
                 }
             }, false, "CONFIG_FILE");
 

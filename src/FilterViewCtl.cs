@@ -19,7 +19,7 @@ namespace PostProcessingModule
         /// <summary>
         /// Static, so the stack is shared by every instance.
         /// </summary>
-        private static Stack<PostProcessingConfig> s_postProcessingConfigQue = new Stack<PostProcessingConfig>();
+        private static Stack<PostProcessingConfig> s_postProcessingConfigStack = new Stack<PostProcessingConfig>();
         private PostProcessingConfig _postProcessingConfig;
         /// <summary>
         /// 添加滤镜
@@ -68,9 +68,9 @@ namespace PostProcessingModule
         /// </summary>  
         private void InitComponentType(PostProcessingConfig postProcessingConfig,Camera camera = null)
         {
-            foreach (var scripitData in postProcessingConfig.PostProcessingFilterDatas)
+            foreach (var filterData in postProcessingConfig.PostProcessingFilterDatas)
             {
-                PostProcessingManager.Instance.AddComponentDic(scripitData.FilterName, ComponentType(scripitData.FilterName), camera);
+                PostProcessingManager.Instance.AddComponentDic(filterData.FilterName, ComponentType(filterData.FilterName), camera);
             }
             
         }

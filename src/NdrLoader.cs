@@ -37,7 +37,7 @@ namespace PostProcessingModule
                     Debug.LogError(res.Error);
                     completeCb?.Invoke(null);
                 }
-            }, f => { progressCb?.Invoke(f.Invoke()); }, false, "PLATFORM_FILE");
+            }, getProgress => { progressCb?.Invoke(getProgress.Invoke()); }, false, "PLATFORM_FILE");
         }
 
         public void LoadShader(string resId, Action<Shader> completeCb, Action<float> progressCb = null)
